@@ -62,6 +62,34 @@ namespace eDrawingsX64Helper
             InitializeComponent();
         }
 
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            try
+            {
+                // <drawing> <printer> <pages> <auto orientation> <grayscale> <copies> <log file>
+                string[] args = Environment.GetCommandLineArgs();
+                // The log path is read first, so that a bad argument after it is logged.
+                this.sLogFilePath = args[7];
+                this.sFileToPrint = args[1];
+                this.sPrinterName = args[2];
+                this.PagesRange.LoadFromString(args[3]);
+                this.bAutoOrientation = args[4] == "1";
+                this.bGrayscaleMode = args[5] == "1";
+                this.nCopyesToPrint = Convert.ToInt32(args[6]);
+
+                EModelViewControl control = this.eDrawingControl1.eDrawingControlWrapper;
+                control.OnFinishedLoadingDocument += this.eDrawingsControl_OnFinishedLoadingDocument;
+                control.OnFailedLoadingDocument += this.eDrawingsControl_OnFailedLoadingDocument;
+                control.OnFinishedPrintingDocument += this.eDrawingsControl_OnFinishedPrintingDocument;
+                control.OnFailedPrintingDocument += this.eDrawingsControl_OnFailedPrintingDocument;
+                control.OpenDoc(this.sFileToPrint);
+            }
+            catch
+            {
+                this.CloseApp(0u, "Exception in Form1_Load()");
+            }
+        }
+
         #region Printer PagesRange parsing
 
         public class PagesRangeType
