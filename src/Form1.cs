@@ -176,7 +176,7 @@ namespace eDrawingsX64Helper
                     if (str[i] == ',')
                     {
                         AppendRange(str.Substring(iSubStrBeginPos, i - iSubStrBeginPos));
-                        iSubStrBeginPos = ++i;
+                        iSubStrBeginPos = i + 1;
                     }
                 }
 

@@ -105,4 +105,30 @@ public class Form1Tests
         }
         Assert.Equal(1, Run(null, "Plotter all 0 0 1 no").Item1);
     }
+
+    [Fact]
+    public void PagesRangeRules()
+    {
+        var all = new Form1.PagesRangeType();
+        Assert.True(all.LoadFromString("All"));
+        Assert.True(all.bPrintAll);
+
+        var pages = new Form1.PagesRangeType();
+        Assert.True(pages.LoadFromString("3,2-5"));
+        Assert.Equal(new[] { 3, 3, 2, 5 }, new[] { pages.ranges[0].nPageFirst, pages.ranges[0].nPageLast, pages.ranges[1].nPageFirst, pages.ranges[1].nPageLast });
+
+        foreach (string skipped in new[] { "1,x,4-6", "1,,4-6" })
+        {
+            var range = new Form1.PagesRangeType();
+            Assert.True(range.LoadFromString(skipped));
+            Assert.Equal(2, range.ranges.Count);
+            Assert.Equal(4, range.ranges[1].nPageFirst);
+            Assert.Equal(6, range.ranges[1].nPageLast);
+        }
+
+        Assert.False(new Form1.PagesRangeType().LoadFromString(""));
+        var bad = new Form1.PagesRangeType();
+        Assert.False(bad.LoadFromString("x,y"));
+        Assert.False(bad.bPrintAll);
+    }
 }
