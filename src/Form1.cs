@@ -55,6 +55,7 @@ namespace eDrawingsX64Helper
         PagesRangeType PagesRange = new PagesRangeType();
         bool bAutoOrientation = true, bGrayscaleMode = false;
         int nPrintedCopyes = 0, nCopyesToPrint;
+        int nPrintedRanges = 0;
         string sLogFilePath = "no";
 
         public Form1()
@@ -283,12 +284,14 @@ namespace eDrawingsX64Helper
         }
 
         /// <summary>
-        /// Each finished job starts the next copy, so copies print one after another. Once the
-        /// count reaches nCopyesToPrint, which also covers a value of 1 or less, the process exits
-        /// with success.
+        /// Each finished copy starts the next, so copies print one after another; with page ranges
+        /// a copy is one job a range and is finished once all of them are. Once the count reaches
+        /// nCopyesToPrint, which also covers a value of 1 or less, the process exits with success.
         /// </summary>
         private void eDrawingsControl_OnFinishedPrintingDocument(string PrintJobName)
         {
+            if (!this.PagesRange.bPrintAll && ++this.nPrintedRanges % this.PagesRange.ranges.Count != 0)
+                return;
             ++this.nPrintedCopyes;
             if (this.nPrintedCopyes < this.nCopyesToPrint)
             {

@@ -63,6 +63,14 @@ public class Form1Tests
         Assert.Equal(4, lines.Length);
         Assert.Contains("sheet 2 ", lines[1]);
         Assert.Contains("sheet 1 ", lines[2]);
+
+        // With page ranges a copy is done only once each of its ranges has printed.
+        run = Run("1 2\n1 2\n1 2\n", "Plotter 1,3 0 0 2 no");
+        Assert.Equal(0, run.Item1);
+        lines = Lines(run.Item2);
+        Assert.Equal(4, lines.Length);
+        Assert.Contains("sheet 3 ", lines[1]);
+        Assert.Contains("sheet 1 ", lines[2]);
     }
 
     [Fact]
