@@ -192,7 +192,7 @@ namespace eDrawingsX64Helper
 
         private void CloseDrawing()
         {
-            IEModelViewControl control = (IEModelViewControl)(this.eDrawingControl1.eDrawingControlWrapper);
+            IEModelViewControl control = this.eDrawingControl1.eDrawingControlWrapper;
             control.CloseActiveDoc("");
         }
 
@@ -217,7 +217,7 @@ namespace eDrawingsX64Helper
 
             try
             {
-                IEModelViewControl control = (IEModelViewControl)(this.eDrawingControl1.eDrawingControlWrapper);
+                IEModelViewControl control = this.eDrawingControl1.eDrawingControlWrapper;
                 if (this.bAutoOrientation)
                 {
                     // A sheet wider than it is tall prints landscape. If the sheet size can't be
@@ -235,13 +235,13 @@ namespace eDrawingsX64Helper
 
             try
             {
-                System.Drawing.Printing.PaperKind paperSize = pd.PrinterSettings.DefaultPageSettings.PaperSize.Kind;
-                System.Drawing.Printing.PaperSourceKind paperSource = PaperSourceKind.AutomaticFeed;
-                IEModelViewControl control = (IEModelViewControl)(this.eDrawingControl1.eDrawingControlWrapper);
+                PaperKind paperSize = pd.PrinterSettings.DefaultPageSettings.PaperSize.Kind;
+                PaperSourceKind paperSource = PaperSourceKind.AutomaticFeed;
+                IEModelViewControl control = this.eDrawingControl1.eDrawingControlWrapper;
                 control.SetPageSetupOptions(paperorientation, (int)paperSize, 0, 0, 1, (int)paperSource, this.sPrinterName, 0, 0, 0, 0);
                 if (this.PagesRange.bPrintAll)
                 {
-                    control.Print4(false, control.FileName, false, false, !this.bGrayscaleMode, EMVPrintType.EMVPrintType_PrintAll, (double)0.0, 0, 0, true, 0, 0);
+                    control.Print4(false, control.FileName, false, false, !this.bGrayscaleMode, EMVPrintType.EMVPrintType_PrintAll, 0.0, 0, 0, true, 0, 0);
                 }
                 else
                 {
