@@ -42,12 +42,11 @@ namespace eDrawingsX64Helper
             }
         }
 
-        private void CloseApp(UInt32 uExitCode, string sErr)
+        private void CloseApp(UInt32 uSuccess, string sErr)
         {
             MsgToLog("CloseApp("+sErr+")");
-            // The argument is a success flag, not the exit code: 1 means success and exits with 0,
-            // anything else exits with 1.
-            if(uExitCode==1u)
+            // 1 means success and exits with 0, anything else exits with 1.
+            if(uSuccess==1u)
                 ExitProcess(0u);
             ExitProcess(1u);
         }
