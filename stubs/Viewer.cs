@@ -99,15 +99,12 @@ namespace EModelView
                 this.Raise(() => this.OnFailedPrintingDocument(PrintJobName));
                 return;
             }
-            EMVPrintOrientation orientation = this.orientation;
-            int paperSize = this.paperSize;
-            string printer = this.printer;
             // Like a print job, the sheets go out after this call has returned; then the job finishes.
             this.Raise(() =>
             {
                 for (int page = PageFirst; page <= PageLast; ++page)
                     Console.WriteLine("{0}: sheet {1} {2}x{3} on {4}, {5}, paper {6}, {7}", PrintJobName, page,
-                        this.sheets[page - 1][0], this.sheets[page - 1][1], printer, orientation, paperSize,
+                        this.sheets[page - 1][0], this.sheets[page - 1][1], this.printer, this.orientation, this.paperSize,
                         Color ? "colour" : "grayscale");
                 this.OnFinishedPrintingDocument(PrintJobName);
             });
